@@ -1,12 +1,8 @@
-using System;
 using Hangfire;
-using Microsoft.AspNetCore.Builder;
-using Microsoft.AspNetCore.Hosting;
-using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Http.Connections;
-using Microsoft.AspNetCore.Routing;
-using Microsoft.Extensions.Configuration;
-using Microsoft.Extensions.Hosting;
+using Npgsql;
+using Serilog;
 using GALREVAN.Framework.ApiUtils;
 using GALREVAN.Framework.ApiUtils.Middlewares;
 using GALREVAN.Framework.LoggingConfiguration;
@@ -32,6 +28,33 @@ public class Startup
     }
 
     public IConfiguration Configuration { get; }
+
+    public void ConfigureServices(IServiceCollection services)
+    {
+        services.AddSerilog();
+        services.AddHttpContextAccessor();
+        services.AddControllers();
+        services.AddSwaggerGen();
+        services.AddSignalR();
+        services.AddAuthentication().AddJwtBearer(options => options.Events = new JwtBearerEvents
+        {
+            // Browsers can't set headers on WebSockets.
+            OnMessageReceived = context =>
+            {
+                if (context.Request.Path.StartsWithSegments("/hubs"))
+                {
+                    context.Token = context.Request.Query["access_token"];
+                }
+
+                return Task.CompletedTask;
+            }
+        });
+        services.AddHangfire(config => config.UseInMemoryStorage());
+        services.AddHangfireServer();
+        services.AddSingleton(NpgsqlDataSource.Create(Configuration.GetConnectionString("Notifications")));
+        services.AddSingleton<INotificationService, BusinessElasticSearch.NotificationService>();
+        services.AddSingleton<IMessagingJobService, MessagingJobService>();
+    }
 
     public void Configure(IApplicationBuilder app,
                           IWebHostEnvironment env,
@@ -92,13 +115,7 @@ public class Startup
                                               $"*/{jobInteval} * * * *");
             }
 
-            DateTime currentTime = DateTime.UtcNow;
-            // AddMonths(-2) with day 1 gives the first day of the month two months back; for
-            // example, a run in May gives 1 March, and the range ends 31 March.
-            DateTime firstDateOfThreeMonthsAgo = new DateTime(currentTime.AddMonths(-2).Year, currentTime.AddMonths(-2).Month, 1);
-            // The purge range is computed once, when this method runs, and stored in the job's
-            // arguments, so monthly runs keep deleting the same month until the app restarts.
-            RecurringJob.AddOrUpdate($"clearNotificationScheduleJob{appId.ToString().Replace("-", "")}", () => notificationService.DeleteManyAsync(appId, new Models.NotificationQueryModel { DateFrom = firstDateOfThreeMonthsAgo, DateTo = firstDateOfThreeMonthsAgo.AddMonths(1).AddDays(-1) }),
+            RecurringJob.AddOrUpdate($"clearNotificationScheduleJob{appId.ToString().Replace("-", "")}", () => notificationService.ClearOldNotificationsAsync(appId),
                                             () => Cron.Monthly());
         }
     }

@@ -1,0 +1,5 @@
+namespace GALREVAN.Framework.SignalRUtils;
+public static class SignalRExtensions
+{
+    public static IApplicationBuilder UseSignalRCommonConfig(this IApplicationBuilder app) => app.UseRouting();
+}
