@@ -20,7 +20,7 @@ public class NotificationService(NpgsqlDataSource dataSource) : INotificationSer
         DateTime currentTime = DateTime.UtcNow;
         // AddMonths(-2) with day 1 gives the first day of the month two months back; for
         // example, a run in May gives 1 March, and the range ends 31 March.
-        DateTime firstDateOfThreeMonthsAgo = new DateTime(currentTime.AddMonths(-2).Year, currentTime.AddMonths(-2).Month, 1);
-        return DeleteManyAsync(applicationId, new Models.NotificationQueryModel { DateFrom = firstDateOfThreeMonthsAgo, DateTo = firstDateOfThreeMonthsAgo.AddMonths(1).AddDays(-1) });
+        DateTime firstDateOfTwoMonthsAgo = new DateTime(currentTime.AddMonths(-2).Year, currentTime.AddMonths(-2).Month, 1);
+        return DeleteManyAsync(applicationId, new Models.NotificationQueryModel { DateFrom = firstDateOfTwoMonthsAgo, DateTo = firstDateOfTwoMonthsAgo.AddMonths(1).AddDays(-1) });
     }
 }
