@@ -97,22 +97,22 @@ public class Startup
             appId = Guid.Empty;
         }
 
-        int jobInteval = 0;
-        if (!int.TryParse(configuration["JobInterval"], out jobInteval))
+        int jobInterval = 0;
+        if (!int.TryParse(configuration["JobInterval"], out jobInterval))
         {
-            jobInteval = 0;
+            jobInterval = 0;
         }
 
         // A missing or unparsable ApplicationId leaves Guid.Empty, and then no jobs are
         // registered.
         if (appId != Guid.Empty)
         {
-            if (jobInteval > 0)
+            if (jobInterval > 0)
             {
                 // The job id includes the application id without dashes, so each application keeps
                 // its own recurring job and a restart updates it instead of adding a duplicate.
                 RecurringJob.AddOrUpdate($"sendNotificationScheduleJob{appId.ToString().Replace("-", "")}", () => notificationJobService.SendAllMessages(appId),
-                                              $"*/{jobInteval} * * * *");
+                                              $"*/{jobInterval} * * * *");
             }
 
             RecurringJob.AddOrUpdate($"clearNotificationScheduleJob{appId.ToString().Replace("-", "")}", () => notificationService.ClearOldNotificationsAsync(appId),
